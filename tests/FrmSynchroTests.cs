@@ -23,8 +23,7 @@ namespace ProgSynchroHand.Tests
             var info = new ProcessStartInfo(Path.Combine(dir, "ProgSynchroHand.exe"))
             {
                 UseShellExecute = false,
-                RedirectStandardOutput = true,
-                WorkingDirectory = dir
+                RedirectStandardOutput = true
             };
             return Process.Start(info);
         }
