@@ -66,7 +66,7 @@ namespace ProgSynchroHand
                     Cursor.Current = Cursors.WaitCursor;
 
                     DirectoryInfo dirinfo = new DirectoryInfo(strfileDir);
-                    FileSystemInfo[] FileInfos = dirinfo.GetFileSystemInfos();
+                    FileSystemInfo[] FileInfos = dirinfo.GetFiles("*", SearchOption.AllDirectories);
 
                     int tempCount = 100;
                     // Guards against division by zero. With 3 entries each step is 100 / 3 = 33,
@@ -82,7 +82,10 @@ namespace ProgSynchroHand
 
                         FileInfo newFile = new FileInfo(FileInfos[i].FullName);
                         // Existing files in the application folder are overwritten.
-                        newFile.CopyTo(Path.Combine(Application.StartupPath, newFile.Name), true);
+                        // A file in a staged subfolder goes to the same subfolder of the application folder.
+                        string newPath = Path.Combine(Application.StartupPath, newFile.FullName.Substring(dirinfo.FullName.Length + 1));
+                        Directory.CreateDirectory(Path.GetDirectoryName(newPath));
+                        newFile.CopyTo(newPath, true);
                         showProgressBar(tempCount);
                     }
 

@@ -35,12 +35,15 @@ namespace ProgSynchroHand.Tests
             File.WriteAllText(Path.Combine(dir, "a.txt"), "old");
             File.WriteAllText(Path.Combine(dir, "TempUpdate", "a.txt"), "new a");
             File.WriteAllText(Path.Combine(dir, "TempUpdate", "b.txt"), "new b");
+            Directory.CreateDirectory(Path.Combine(dir, "TempUpdate", "sub"));
+            File.WriteAllText(Path.Combine(dir, "TempUpdate", "sub", "c.txt"), "new c");
 
             using (Process updater = StartUpdater(dir))
             {
                 Assert.True(updater.WaitForExit(60000), "the updater did not exit by itself");
                 Assert.Equal("new a", File.ReadAllText(Path.Combine(dir, "a.txt")));
                 Assert.Equal("new b", File.ReadAllText(Path.Combine(dir, "b.txt")));
+                Assert.Equal("new c", File.ReadAllText(Path.Combine(dir, "sub", "c.txt")));
                 Assert.False(Directory.Exists(Path.Combine(dir, "TempUpdate")));
                 Assert.Contains("PTMS stand-in started in", updater.StandardOutput.ReadToEnd());
             }
@@ -51,8 +54,10 @@ namespace ProgSynchroHand.Tests
         public void FailedCopyIsLoggedAndLeavesStagingAndWindowInPlace()
         {
             string dir = NewAppFolder();
-            // The copy loop cannot copy a folder, so the first entry throws.
+            // A file in the application folder has the staged folder's name, so the copy throws.
+            File.WriteAllText(Path.Combine(dir, "sub"), "old");
             Directory.CreateDirectory(Path.Combine(dir, "TempUpdate", "sub"));
+            File.WriteAllText(Path.Combine(dir, "TempUpdate", "sub", "c.txt"), "new c");
             string log = Path.Combine(dir, DateTime.Now.ToString("yyyyMMdd") + ".log");
 
             using (Process updater = StartUpdater(dir))
@@ -63,7 +68,7 @@ namespace ProgSynchroHand.Tests
                         Thread.Sleep(100);
                     Thread.Sleep(500);
                     Assert.Matches(@"^\[[-0-9 :]+\]:同步并启动OnlineUpdate过程中出现错误:\S", File.ReadAllText(log));
-                    Assert.True(Directory.Exists(Path.Combine(dir, "TempUpdate", "sub")));
+                    Assert.True(File.Exists(Path.Combine(dir, "TempUpdate", "sub", "c.txt")));
                     Assert.False(updater.HasExited, "the window should stay open");
                 }
                 finally
