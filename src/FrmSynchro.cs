@@ -66,7 +66,7 @@ namespace ProgSynchroHand
                     Cursor.Current = Cursors.WaitCursor;
 
                     DirectoryInfo dirinfo = new DirectoryInfo(strfileDir);
-                    FileSystemInfo[] FileInfos = dirinfo.GetFiles("*", SearchOption.AllDirectories);
+                    FileInfo[] FileInfos = dirinfo.GetFiles("*", SearchOption.AllDirectories);
 
                     int tempCount = 100;
                     // Guards against division by zero. With 3 entries each step is 100 / 3 = 33,
@@ -80,7 +80,7 @@ namespace ProgSynchroHand
                         //等待2秒
                         System.Threading.Thread.Sleep(2000);
 
-                        FileInfo newFile = new FileInfo(FileInfos[i].FullName);
+                        FileInfo newFile = FileInfos[i];
                         // Existing files in the application folder are overwritten.
                         // A file in a staged subfolder goes to the same subfolder of the application folder.
                         string newPath = Path.Combine(Application.StartupPath, newFile.FullName.Substring(dirinfo.FullName.Length + 1));
