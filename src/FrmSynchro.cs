@@ -42,8 +42,8 @@ namespace ProgSynchroHand
             {
                 // The copy runs on a separate thread so the form can paint and show progress while
                 // the worker sleeps and copies.
-                Thread thb = new Thread(new ThreadStart(updataPtmsDll));
-                thb.Start();
+                Thread worker = new Thread(new ThreadStart(updataPtmsDll));
+                worker.Start();
             }
         }
 
@@ -68,12 +68,12 @@ namespace ProgSynchroHand
                     DirectoryInfo dirinfo = new DirectoryInfo(strfileDir);
                     FileInfo[] FileInfos = dirinfo.GetFiles("*", SearchOption.AllDirectories);
 
-                    int tempCount = 100;
+                    int step = 100;
                     // Guards against division by zero. With 3 entries each step is 100 / 3 = 33,
                     // so the bar ends at 99. With more than 100 entries the step is 0 and the bar
                     // never moves.
                     if (FileInfos.Length > 0)
-                        tempCount = (100 / FileInfos.Length);
+                        step = (100 / FileInfos.Length);
 
                     for (int i = 0; i < FileInfos.Length; i++)
                     {
@@ -86,7 +86,7 @@ namespace ProgSynchroHand
                         string newPath = Path.Combine(Application.StartupPath, newFile.FullName.Substring(dirinfo.FullName.Length + 1));
                         Directory.CreateDirectory(Path.GetDirectoryName(newPath));
                         newFile.CopyTo(newPath, true);
-                        showProgressBar(tempCount);
+                        showProgressBar(step);
                     }
 
                     // The staging folder is removed only after every copy has succeeded. An
@@ -97,11 +97,11 @@ namespace ProgSynchroHand
 
 
                     //复制文件完成后启动PTMS程序
-                    Process procid = new Process();//创建对象procid
-                    string startprogressName = Path.Combine(Application.StartupPath, ProcessName);
-                    procid.StartInfo.FileName = startprogressName;//赋值属性   
-                    procid.StartInfo.CreateNoWindow = false;//赋值属性
-                    procid.Start();//启动进程
+                    Process process = new Process();//创建对象process
+                    string startProcessName = Path.Combine(Application.StartupPath, ProcessName);
+                    process.StartInfo.FileName = startProcessName;//赋值属性   
+                    process.StartInfo.CreateNoWindow = false;//赋值属性
+                    process.Start();//启动进程
 
                     //退出更新进程
                     Application.Exit();
